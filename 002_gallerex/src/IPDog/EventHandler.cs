@@ -54,6 +54,20 @@ namespace gallerex.IPDog
           this.MyIPAdress  = myIPAdress;
         }
 
+        /// <summary>
+        /// Clears one of the three list views together with the address collection that mirrors it.
+        /// </summary>
+        public void ClearList(ListView lv)
+        {
+          lv.Items.Clear();
+          if (lv == lvIncoming)
+            scIncoming.Clear();
+          else if (lv == lvOutgoing)
+            scOutgoing.Clear();
+          else
+            scPorts.Clear();
+        }
+
         public void Handler(object sender, ReceiveAll.RawSocket.PacketArrivedEventArgs e)
         {
             int      itemIndex;

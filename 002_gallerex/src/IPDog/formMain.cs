@@ -14,6 +14,7 @@ namespace gallerex.IPDog
     {
         string myIPAdress = "0.0.0.0";
         public RawSocket sockets;
+        EventHandler eventHandler;
         public static Ports ports;
         private System.Windows.Forms.TabPage tabPageIncoming;
         private System.Windows.Forms.TabPage tabPageOutgoing;
@@ -52,6 +53,8 @@ namespace gallerex.IPDog
             }
 
             sockets = new RawSocket();
+            eventHandler = new EventHandler(lvIncoming,lvOutgoing,lvPorts,myIPAdress);
+            sockets.PacketArrival += new RawSocket.PacketArrivedEventHandler(eventHandler.Handler);
             this.Text = Config.TX_MAIN_CAPTION;
             this.Text = this.Text+" - Monitoring: "+hostEntry.HostName + " ("+myIPAdress+")";
             linkLabelMyIP.Text = "Monitoring: "+hostEntry.HostName + " ("+myIPAdress+")";
@@ -65,9 +68,8 @@ namespace gallerex.IPDog
               string msg = "The file: "+ports.PortFilename+" does not exist.\n";
               msg = msg+"Ports cannot be resolved!";
               MessageBox.Show(this,msg,"IPDog - Warning",MessageBoxButtons.OK,MessageBoxIcon.Warning);
-              // Set here so EventHandler shows the error reason instead of calling Get on an
-              // unloaded table.
-              ports.Ok = false;
+              // Load sets Ok false and the not-found reason, which EventHandler then shows.
+              ports.Load();
             }
             else
             {
@@ -325,11 +327,7 @@ namespace gallerex.IPDog
             {
               try 
               {
-                // A new handler is created and subscribed on every start, each with its own empty
-                // address collections.
-                EventHandler eventHandler = new EventHandler(lvIncoming,lvOutgoing,lvPorts,myIPAdress);
                 sockets.CreateAndBindSocket(myIPAdress);
-                sockets.PacketArrival += new RawSocket.PacketArrivedEventHandler(eventHandler.Handler);
                 EnableButtons(true);
 
                 buttonStartStop.Text = "&Stop Monitoring";
@@ -375,13 +373,12 @@ namespace gallerex.IPDog
 
         private void buttonClearListView_Click(object sender, System.EventArgs e)
         {
-            // Only the list view is cleared; the handler's address collections keep their entries,
-            // so later lookups can point at rows that no longer exist.
+            // The handler empties its address collection with the list, so lookups stay in step.
             switch (tabControl.SelectedIndex)
             {
-                case 0 : { lvIncoming.Items.Clear();  break; }
-                case 1 : { lvOutgoing.Items.Clear();  break; }
-                case 2 : { lvPorts.Items.Clear();     break; }
+                case 0 : { eventHandler.ClearList(lvIncoming);  break; }
+                case 1 : { eventHandler.ClearList(lvOutgoing);  break; }
+                case 2 : { eventHandler.ClearList(lvPorts);     break; }
                 default : break;
             }
         }
