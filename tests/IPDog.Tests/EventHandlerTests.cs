@@ -90,6 +90,33 @@ public class EventHandlerTests
     }
 
     [Fact]
+    public void HostNameIsWrittenOnTheListsThread()
+    {
+        IntPtr handle = incoming.Handle;
+        ListViewItem row = incoming.Items.Add("now");
+        row.SubItems.Add("127.0.0.1");
+        row.SubItems.Add("");
+        Resolver resolver = new Resolver { Lvi = row, ColIndexIPAdress = 1, ColIndexHostname = 2 };
+        Exception error = null;
+        Control.CheckForIllegalCrossThreadCalls = true;
+        try
+        {
+            new Thread(delegate () { try { resolver.ResolveIP(); } catch (Exception ex) { error = ex; } }).Start();
+            for (int i = 0; i < 100 && error == null && (row.SubItems[2].Text == "" || row.SubItems[2].Text == "resolving..."); i++)
+            {
+                Thread.Sleep(50);
+                Application.DoEvents();
+            }
+        }
+        finally
+        {
+            Control.CheckForIllegalCrossThreadCalls = false;
+        }
+        Assert.Null(error);
+        Assert.Equal(Dns.Resolve("127.0.0.1").HostName, row.SubItems[2].Text);
+    }
+
+    [Fact]
     public void RepeatedAddressCountsAndOwnAddressGoesOut()
     {
         handler.Handler(null, Packet("127.0.0.2", "127.0.0.1", "80"));

@@ -62,7 +62,7 @@ namespace gallerex.IPDog
 		public void ResolveIP()
 		{	
 			// Shown while the lookup below runs.
-			lvi.SubItems[colIndexHostname].Text = TX_RESOLVING;
+			SetHostname ( TX_RESOLVING );
 	      
 			string iPAddress = lvi.SubItems[colIndexIPAdress].Text;
 			IPHostEntry iPHostEntry = new IPHostEntry ();
@@ -70,10 +70,25 @@ namespace gallerex.IPDog
 			
 			if ( iPHostEntry.HostName == "" )
 			{
-				lvi.SubItems[colIndexHostname].Text = TX_CANT_RESOLVE;
+				SetHostname ( TX_CANT_RESOLVE );
 				return;
 			}
-			lvi.SubItems[colIndexHostname].Text = iPHostEntry.HostName;
+			SetHostname ( iPHostEntry.HostName );
+		}
+
+		private delegate void SetHostnameHandler ( string text );
+
+		/// <summary>
+		/// ResolveIP runs on its own thread, so the text is handed to the thread that owns the list
+		/// view; a row that is no longer in a list is written directly.
+		/// </summary>
+		private void SetHostname ( string text )
+		{
+			ListView lv = lvi.ListView;
+			if ( lv != null && lv.InvokeRequired )
+				lv.BeginInvoke ( new SetHostnameHandler ( SetHostname ), new object[] { text } );
+			else
+				lvi.SubItems[colIndexHostname].Text = text;
 		}
 	}
 }
