@@ -318,8 +318,8 @@ namespace gallerex.IPDog
 
         private void buttonStartStop_Click(object sender, System.EventArgs e)
         {
-            // Buttons stay disabled until the start or stop succeeds; on a failed start they
-            // remain disabled.
+            // Buttons stay disabled until the start or stop succeeds; a failed start enables them
+            // again so that it can be retried.
             EnableButtons(false);
             this.Cursor = Cursors.WaitCursor;
 
@@ -339,7 +339,7 @@ namespace gallerex.IPDog
               catch (Exception ex) 
               {
                 MessageBox.Show(ex.Message,"IPDog - Error",MessageBoxButtons.OK,MessageBoxIcon.Error);
-                EnableButtons(false);
+                EnableButtons(true);
               }   
             }
             else
