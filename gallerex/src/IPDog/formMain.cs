@@ -154,7 +154,7 @@ namespace gallerex.IPDog
             //  
             // lvIncoming  
             //  
-            this.lvIncoming.Dock = (System.Windows.Forms.DockStyle)(DockStyle.Fill);
+            this.lvIncoming.Dock = System.Windows.Forms.DockStyle.Fill;
             this.lvIncoming.Location = new System.Drawing.Point(0, 0);
             this.lvIncoming.Name = "lvIncoming";
             this.lvIncoming.Size = new System.Drawing.Size(752, 374);
@@ -171,7 +171,7 @@ namespace gallerex.IPDog
             //  
             // lvOutgoing  
             //  
-            this.lvOutgoing.Dock = (System.Windows.Forms.DockStyle)(DockStyle.Fill);
+            this.lvOutgoing.Dock = System.Windows.Forms.DockStyle.Fill;
             this.lvOutgoing.Location = new System.Drawing.Point(0, 0);
             this.lvOutgoing.Name = "lvOutgoing";
             this.lvOutgoing.Size = new System.Drawing.Size(752, 454);
@@ -188,7 +188,7 @@ namespace gallerex.IPDog
             //  
             // lvPorts  
             //  
-            this.lvPorts.Dock = (System.Windows.Forms.DockStyle)(DockStyle.Fill);
+            this.lvPorts.Dock = System.Windows.Forms.DockStyle.Fill;
             this.lvPorts.Location = new System.Drawing.Point(0, 0);
             this.lvPorts.Name = "lvPorts";
             this.lvPorts.Size = new System.Drawing.Size(752, 454);
