@@ -65,8 +65,7 @@ namespace gallerex.IPDog
 			SetHostname ( TX_RESOLVING );
 	      
 			string iPAddress = lvi.SubItems[colIndexIPAdress].Text;
-			IPHostEntry iPHostEntry = new IPHostEntry ();
-         iPHostEntry = Dns.Resolve ( iPAddress );
+			IPHostEntry iPHostEntry = Dns.Resolve ( iPAddress );
 			
 			if ( iPHostEntry.HostName == "" )
 			{
